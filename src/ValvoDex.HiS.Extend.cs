@@ -1,12 +1,6 @@
 using System;
 using System.Data;
 using ValvoDex;
-using ValvoDex.HiS.Common;
-using ValvoDex.HiS.Common.DA;
-using ValvoDex.HiS.Common.DE;
-using ValvoDex.GUIElement;
-using ValvoDex.UIProcess;
-using ValvoDex.Core;
 namespace ValvoDex.HiS.Extend
 {
     /// <summary>

@@ -178,7 +178,7 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
         {
             // Descriptions are looked up by the numeric value as a string, e.g. a result of 1 is
             // looked up as "1".
-            return Utils.GetEnumRemarkByValue(typeof(TransactionResultType), ((int)this.TransactionResult).ToString());
+            return ValvoDex.Utils.GetEnumRemarkByValue(typeof(TransactionResultType), ((int)this.TransactionResult).ToString());
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
         /// </summary>
         public string GetGender()
         {
-            return Utils.GetEnumRemarkByValue(typeof(GenderType), ((int)this.Gender).ToString());
+            return ValvoDex.Utils.GetEnumRemarkByValue(typeof(GenderType), ((int)this.Gender).ToString());
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
         /// </summary>
         public string GetCertificateType()
         {
-            return Utils.GetEnumRemarkByValue(typeof(CertificateType), ((int)this.CertificateType).ToString());
+            return ValvoDex.Utils.GetEnumRemarkByValue(typeof(CertificateType), ((int)this.CertificateType).ToString());
         }
     }
 }
