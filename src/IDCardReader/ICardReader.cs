@@ -81,6 +81,7 @@ namespace ValvoDex.HiS.Extend.IDCardReader
             // Text is decoded as UTF-16 over the whole 255-byte buffer, not just the reported
             // length.
             IdCardInfo idCardInfo = new IdCardInfo(Encoding.Unicode.GetString(pucCHMsg));
+            idCardInfo._photo = idCardInfo.parsePic(pucPHMsg, (int)puiPHMsgLen);
             return idCardInfo;
         }
     }

@@ -29,7 +29,7 @@ namespace ValvoDex.HiS.Extend.IDCardReader
         string _issue;
         string _expireFrom;
         string _expireTo;
-        Image _photo;
+        internal Image _photo;
 
 
         /// <summary>
