@@ -196,9 +196,8 @@ namespace ValvoDex.HiS.Extend
                 {
                     continue;
                 }
-                // The type comes from the advice-level StandingFlag, so every prescription in one
-                // call shares the same L/T/blank type.
-                sb.AppendFormat("        <prescription id='1' type='{0}'>\r\n", GetStandingFlag(advice.StandingFlag));
+                // The type comes from this row's StandingFlag: L, T or blank.
+                sb.AppendFormat("        <prescription id='1' type='{0}'>\r\n", GetStandingFlag(advice[i].StandingFlag));
                 sb.AppendFormat("            <medicine suspension='false' judge='true'>\r\n");
                 // A group index of 0 or less is sent as empty to mean "not grouped"; a non-numeric
                 // index throws here.
@@ -319,9 +318,9 @@ namespace ValvoDex.HiS.Extend
 
             string xmlConfig = GetXmlFormatAdvice(doctor, department, patient, advice, diagnose);
             int result = DaTongMedicineTabuMatch(Convert.ToInt32(InhosTabuFunctionType.AnalyzeWithSave), 1, xmlConfig);
-            // The save call is issued twice with the same XML; only the first return code is
+            // The analysis is then saved with the same XML; only the analysis's return code is
             // reported.
-            DaTongMedicineTabuMatch(Convert.ToInt32(InhosTabuFunctionType.AnalyzeWithSave), 1, xmlConfig);
+            DaTongMedicineTabuMatch(Convert.ToInt32(InhosTabuFunctionType.SaveXML), 1, xmlConfig);
             return (AdviceAnalyzeResult)Convert.ToInt32(result);
         }
 
