@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Security;
 using System.Runtime.InteropServices;
 using System.Data;
 using System.ServiceProcess;
@@ -128,9 +129,7 @@ namespace ValvoDex.HiS.Extend
              * <safe><general_name>{药物名}</general_name><license_number>{批准文号}</license_number></safe>
              */
             StringBuilder sb = new StringBuilder();
-            // Values are inserted without XML escaping, so a name containing '<' or '&' yields
-            // malformed XML for the service.
-            sb.AppendFormat("<safe><general_name>{0}</general_name>", pharmName);
+            sb.AppendFormat("<safe><general_name>{0}</general_name>", SecurityElement.Escape(pharmName));
             sb.AppendFormat("<license_number>{0}</license_number></safe>", pharmId);
             return sb.ToString();
         }
@@ -145,7 +144,7 @@ namespace ValvoDex.HiS.Extend
             StringBuilder sb = new StringBuilder(3000);
             sb.AppendFormat("<safe>\r\n");
             sb.AppendFormat("    <doctor_information job_number='{0}' date='{1}'/>\r\n", doctor.DoctorCode, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-            sb.AppendFormat("    <doctor_name>{0}</doctor_name>\r\n", doctor.DoctorName);
+            sb.AppendFormat("    <doctor_name>{0}</doctor_name>\r\n", SecurityElement.Escape(doctor.DoctorName));
             sb.AppendFormat("    <doctor_type></doctor_type>\r\n");
             sb.AppendFormat("    <department_code>{0}</department_code>\r\n", department.DeptId);
             sb.AppendFormat("    <department_name>{0}</department_name>\r\n", department.DeptName);
@@ -155,7 +154,7 @@ namespace ValvoDex.HiS.Extend
             // Throws FormatException if the patient birthday is empty or not a parseable date, so
             // the whole analysis fails rather than sending a blank birth.
             sb.AppendFormat("    <patient_information weight='' height='' birth='{0}'>\r\n", DateTime.Parse(patient.Birthday).ToString("yyyy-MM-dd"));
-            sb.AppendFormat("        <patient_name>{0}</patient_name>\r\n", patient.PatientName);
+            sb.AppendFormat("        <patient_name>{0}</patient_name>\r\n", SecurityElement.Escape(patient.PatientName));
             sb.AppendFormat("        <patient_sex>{0}</patient_sex>\r\n", patient.Gender);
             sb.AppendFormat("        <physiological_statms></physiological_statms>\r\n");
             sb.AppendFormat("        <boacterioscopy_effect></boacterioscopy_effect>\r\n");
@@ -178,11 +177,9 @@ namespace ValvoDex.HiS.Extend
             sb.AppendFormat("            </case>\r\n");
             sb.AppendFormat("        </allergic_history>\r\n");
             sb.AppendFormat("        <diagnoses>\r\n");
-            // Each diagnose row supplies its own name but all share the collection-level Icd10, so
-            // every entry carries the same code.
             for (int i = 0; i < diagnose.Count; i++)
             {
-                sb.AppendFormat("            <diagnose type='0' name='{0}'>{1}</diagnose>\r\n", diagnose[i].DiagnoseName, diagnose.Icd10);
+                sb.AppendFormat("            <diagnose type='0' name='{0}'>{1}</diagnose>\r\n", SecurityElement.Escape(diagnose[i].DiagnoseName), diagnose[i].Icd10);
             }
             sb.AppendFormat("        </diagnoses>\r\n");
             sb.AppendFormat("    </patient_information>\r\n");
@@ -202,9 +199,9 @@ namespace ValvoDex.HiS.Extend
                 // A group index of 0 or less is sent as empty to mean "not grouped"; a non-numeric
                 // index throws here.
                 sb.AppendFormat("                <group_number>{0}</group_number>\r\n", Convert.ToInt32(advice[i].GroupIndex) > 0 ? advice[i].GroupIndex : string.Empty);
-                sb.AppendFormat("                <general_name>{0}</general_name>\r\n", advice[i].CommonName);
+                sb.AppendFormat("                <general_name>{0}</general_name>\r\n", SecurityElement.Escape(advice[i].CommonName));
                 sb.AppendFormat("                <license_number>{0}</license_number>\r\n", advice[i].PharmId);
-                sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", advice[i].PharmName);
+                sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", SecurityElement.Escape(advice[i].PharmName));
                 sb.AppendFormat("                <single_dose coef='1'>{0}</single_dose>\r\n", advice[i].Dosage);
                 // This line has no line break, so frequency and times sit on one line; the XML
                 // stays valid because whitespace between elements is insignificant.

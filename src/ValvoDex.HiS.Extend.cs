@@ -56,8 +56,8 @@ namespace ValvoDex.HiS.Extend
         }
 
         /// <summary>
-        /// Use this overload for herbal or 901005-type advices. GetXmlFormatRecipe2 calls Select on
-        /// _dtAdviceFee for those rows, and here it stays null.
+        /// This overload has no fee table, so GetXmlFormatRecipe2 writes 901004 and 901005 advices
+        /// with no medicine node inside them.
         /// </summary>
         public MatchTabu(string deptId, string deptName, string doctorId, string doctorName, DataTable dtPatient, DataTable dtRecipe, DataRow[] dts)
         {
@@ -295,7 +295,7 @@ namespace ValvoDex.HiS.Extend
             // A bare XML fragment with no root element. Values go in without escaping, so a name
             // containing '<' or '&' produces malformed XML.
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.AppendFormat("<patient_name>{0}</patient_name>", patient.Name);
+            sb.AppendFormat("<patient_name>{0}</patient_name>", System.Security.SecurityElement.Escape(patient.Name));
             sb.AppendFormat("<patient_klx>{0}</patient_klx>", patient.PatientCardType);
             sb.AppendFormat("<patient_kh>{0}</patient_kh>", patient.Number);
             return sb.ToString();
@@ -308,7 +308,7 @@ namespace ValvoDex.HiS.Extend
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendFormat("    <license_number>{0}</license_number>", pharmId);
-            sb.AppendFormat("    <general_name>{0}</general_name>", pharmName);
+            sb.AppendFormat("    <general_name>{0}</general_name>", System.Security.SecurityElement.Escape(pharmName));
             return sb.ToString();
         }
 
@@ -321,7 +321,7 @@ namespace ValvoDex.HiS.Extend
 
             sb.AppendFormat("<safe>\r\n");
             sb.AppendFormat("    <doctor_information job_number='{0}' date='{1}'/>\r\n", doctor.DoctorCode, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-            sb.AppendFormat("    <doctor_name>{0}</doctor_name>\r\n", doctor.DoctorName);
+            sb.AppendFormat("    <doctor_name>{0}</doctor_name>\r\n", System.Security.SecurityElement.Escape(doctor.DoctorName));
             sb.AppendFormat("    <doctor_type></doctor_type>\r\n"); // 医生类型，预留字段
             sb.AppendFormat("    <department_code>{0}</department_code>\r\n", department.DeptId);
             sb.AppendFormat("    <department_name>{0}</department_name>\r\n", department.DeptName);
@@ -331,7 +331,7 @@ namespace ValvoDex.HiS.Extend
             // DateTime.Parse uses the current culture. An empty or unparsable Birthday throws
             // FormatException and aborts the whole recipe build.
             sb.AppendFormat("    <patient_information weight='' height='' birth='{0}'>\r\n", DateTime.Parse(patient.Birthday).ToString("yyyy-MM-dd"));
-            sb.AppendFormat("        <patient_name>{0}</patient_name>\r\n", patient.Name);
+            sb.AppendFormat("        <patient_name>{0}</patient_name>\r\n", System.Security.SecurityElement.Escape(patient.Name));
             sb.AppendFormat("        <patient_sex>{0}</patient_sex>\r\n", patient.Gender);
             sb.AppendFormat("        <physiological_statms></physiological_statms>\r\n"); // 生理状态，预留字段
             sb.AppendFormat("        <boacterioscopy_effect></boacterioscopy_effect>\r\n"); // 细菌镜检效果，预留字段
@@ -356,7 +356,7 @@ namespace ValvoDex.HiS.Extend
             // exist in the row or the indexer throws.
             for (int i = 0; i < diagnose.Length; ++i)
             {
-                sb.AppendFormat("            <diagnose>{0}</diagnose>\r\n", string.IsNullOrEmpty(diagnose[i]["ICD10"].ToString()) ? diagnose[i]["GM_DIAGNOSE_NAME"].ToString() : diagnose[i]["ICD10"].ToString());
+                sb.AppendFormat("            <diagnose>{0}</diagnose>\r\n", System.Security.SecurityElement.Escape(string.IsNullOrEmpty(diagnose[i]["ICD10"].ToString()) ? diagnose[i]["GM_DIAGNOSE_NAME"].ToString() : diagnose[i]["ICD10"].ToString()));
             }
             // Pads the list to at least three diagnose nodes: 1 real diagnosis gives 2 padding
             // nodes, and 3 or more give none.
@@ -398,9 +398,9 @@ namespace ValvoDex.HiS.Extend
                 // Convert.ToInt32 throws if GroupIndex is empty or not numeric. A zero or negative
                 // value is sent as an empty group_number.
                 sb.AppendFormat("                <group_number>{0}</group_number>\r\n", Convert.ToInt32(recipe[i].GroupIndex) > 0 ? recipe[i].GroupIndex : string.Empty);
-                sb.AppendFormat("                <general_name>{0}</general_name>\r\n", recipe[i].CommonName);
+                sb.AppendFormat("                <general_name>{0}</general_name>\r\n", System.Security.SecurityElement.Escape(recipe[i].CommonName));
                 sb.AppendFormat("                <license_number>{0}</license_number>\r\n", recipe[i].PharmId);
-                sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", recipe[i].PharmName);
+                sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", System.Security.SecurityElement.Escape(recipe[i].PharmName));
                 sb.AppendFormat("                <single_dose coef='1'>{0}</single_dose>\r\n", recipe[i].Dosage);
                 sb.AppendFormat("                <times>{0}</times>\r\n", recipe[i].FrequencyId);
                 sb.AppendFormat("                <days>{0}</days>\r\n", recipe[i].ExeDays);
@@ -427,7 +427,7 @@ namespace ValvoDex.HiS.Extend
 
             sb.AppendFormat("<safe>\r\n");
             sb.AppendFormat("    <doctor_information job_number='{0}' date='{1}'/>\r\n", doctor.DoctorCode, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-            sb.AppendFormat("    <doctor_name>{0}</doctor_name>\r\n", doctor.DoctorName);
+            sb.AppendFormat("    <doctor_name>{0}</doctor_name>\r\n", System.Security.SecurityElement.Escape(doctor.DoctorName));
             sb.AppendFormat("    <doctor_type></doctor_type>\r\n"); // 医生类型，预留字段
             sb.AppendFormat("    <department_code>{0}</department_code>\r\n", department.DeptId);
             sb.AppendFormat("    <department_name>{0}</department_name>\r\n", department.DeptName);
@@ -435,7 +435,7 @@ namespace ValvoDex.HiS.Extend
             sb.AppendFormat("    <inhos_code></inhos_code>\r\n"); // 住院号（门诊处方节点为空值）
             sb.AppendFormat("    <bed_no></bed_no>\r\n"); // 床位号（门诊处方节点为空值）
             sb.AppendFormat("    <patient_information weight='' height='' birth='{0}'>\r\n", DateTime.Parse(patient.Birthday).ToString("yyyy-MM-dd"));
-            sb.AppendFormat("        <patient_name>{0}</patient_name>\r\n", patient.Name);
+            sb.AppendFormat("        <patient_name>{0}</patient_name>\r\n", System.Security.SecurityElement.Escape(patient.Name));
             sb.AppendFormat("        <patient_sex>{0}</patient_sex>\r\n", patient.Gender);
             sb.AppendFormat("        <physiological_statms></physiological_statms>\r\n"); // 生理状态，预留字段
             sb.AppendFormat("        <boacterioscopy_effect></boacterioscopy_effect>\r\n"); // 细菌镜检效果，预留字段
@@ -458,7 +458,7 @@ namespace ValvoDex.HiS.Extend
             sb.AppendFormat("        <diagnoses>\r\n"); // 诊断节点
             for (int i = 0; i < diagnose.Length; ++i)
             {
-                sb.AppendFormat("            <diagnose>{0}</diagnose>\r\n", string.IsNullOrEmpty(diagnose[i]["ICD10"].ToString()) ? diagnose[i]["GM_DIAGNOSE_NAME"].ToString() : diagnose[i]["ICD10"].ToString());
+                sb.AppendFormat("            <diagnose>{0}</diagnose>\r\n", System.Security.SecurityElement.Escape(string.IsNullOrEmpty(diagnose[i]["ICD10"].ToString()) ? diagnose[i]["GM_DIAGNOSE_NAME"].ToString() : diagnose[i]["ICD10"].ToString()));
             }
             for (int i = 0; i < 3 - diagnose.Length; ++i)
             {
@@ -482,7 +482,7 @@ namespace ValvoDex.HiS.Extend
                 if (recipe[i].AdviceTypeCode == "901004")
                 {
                     // 查询草药配方中的项目
-                    DataRow[] drs = !string.IsNullOrEmpty(recipe[i].CtAdviceID)
+                    DataRow[] drs = dtAdviceFee == null ? new DataRow[0] : !string.IsNullOrEmpty(recipe[i].CtAdviceID)
                         ? dtAdviceFee.Select("CT_ADVICE_ID = " + recipe[i].CtAdviceID)
                         : dtAdviceFee.Select("CT_ADVICE_ID is null");
 
@@ -495,9 +495,9 @@ namespace ValvoDex.HiS.Extend
                             Convert.ToInt32(recipe[i].GroupIndex) > 0
                                 ? recipe[i].GroupIndex
                                 : string.Empty);
-                        sb.AppendFormat("                <general_name>{0}</general_name>\r\n", recipe[i].CommonName);
+                        sb.AppendFormat("                <general_name>{0}</general_name>\r\n", System.Security.SecurityElement.Escape(recipe[i].CommonName));
                         sb.AppendFormat("                <license_number>{0}</license_number>\r\n", dr["ITEM_CODE"].ToString());
-                        sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", dr["ITEM_NAME"].ToString());
+                        sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", System.Security.SecurityElement.Escape(dr["ITEM_NAME"].ToString()));
                         sb.AppendFormat("                <single_dose coef='1'>{0}</single_dose>\r\n", recipe[i].Dosage);
                         sb.AppendFormat("                <times>{0}</times>\r\n", recipe[i].FrequencyId);
                         sb.AppendFormat("                <days>{0}</days>\r\n", recipe[i].ExeDays);
@@ -509,7 +509,7 @@ namespace ValvoDex.HiS.Extend
                 else if (recipe[i].AdviceTypeCode == "901005")
                 {
                     // 查询配方中的项目
-                    DataRow[] drs =  !string.IsNullOrEmpty(recipe[i].CtAdviceID) 
+                    DataRow[] drs = dtAdviceFee == null ? new DataRow[0] : !string.IsNullOrEmpty(recipe[i].CtAdviceID) 
                         ? dtAdviceFee.Select("CT_ADVICE_ID = " + recipe[i].CtAdviceID)
                         : dtAdviceFee.Select("CT_ADVICE_ID is null");
 
@@ -517,9 +517,9 @@ namespace ValvoDex.HiS.Extend
                     {
                         sb.AppendFormat("            <medicine suspension='false' judge='true' type='jc'>\r\n");
                         sb.AppendFormat("                <group_number>{0}</group_number>\r\n", Convert.ToInt32(recipe[i].GroupIndex) > 0 ? recipe[i].GroupIndex : string.Empty);
-                        sb.AppendFormat("                <general_name>{0}</general_name>\r\n", recipe[i].CommonName);
+                        sb.AppendFormat("                <general_name>{0}</general_name>\r\n", System.Security.SecurityElement.Escape(recipe[i].CommonName));
                         sb.AppendFormat("                <license_number>{0}</license_number>\r\n", dr["ITEM_CODE"].ToString());
-                        sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", dr["ITEM_NAME"].ToString());
+                        sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", System.Security.SecurityElement.Escape(dr["ITEM_NAME"].ToString()));
                         sb.AppendFormat("                <single_dose coef='1'>{0}</single_dose>\r\n", recipe[i].Dosage);
                         sb.AppendFormat("                <times>{0}</times>\r\n", recipe[i].FrequencyId);
                         sb.AppendFormat("                <days>{0}</days>\r\n", recipe[i].ExeDays);
@@ -532,9 +532,9 @@ namespace ValvoDex.HiS.Extend
                 {
                     sb.AppendFormat("            <medicine suspension='false' judge='true' type='yp'>\r\n");
                     sb.AppendFormat("                <group_number>{0}</group_number>\r\n", Convert.ToInt32(recipe[i].GroupIndex) > 0 ? recipe[i].GroupIndex : string.Empty);
-                    sb.AppendFormat("                <general_name>{0}</general_name>\r\n", recipe[i].CommonName);
+                    sb.AppendFormat("                <general_name>{0}</general_name>\r\n", System.Security.SecurityElement.Escape(recipe[i].CommonName));
                     sb.AppendFormat("                <license_number>{0}</license_number>\r\n", recipe[i].PharmId);
-                    sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", recipe[i].PharmName);
+                    sb.AppendFormat("                <medicine_name>{0}</medicine_name>\r\n", System.Security.SecurityElement.Escape(recipe[i].PharmName));
                     sb.AppendFormat("                <single_dose coef='1'>{0}</single_dose>\r\n", recipe[i].Dosage);
                     sb.AppendFormat("                <times>{0}</times>\r\n", recipe[i].FrequencyId);
                     sb.AppendFormat("                <days>{0}</days>\r\n", recipe[i].ExeDays);

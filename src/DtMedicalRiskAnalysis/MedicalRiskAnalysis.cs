@@ -228,7 +228,7 @@ namespace ValvoDex.HiS.Extend.DtMedicalRiskAnalysis
             //医生信息
             _stringBuilder.AppendFormat("    <doctor_information>\r\n");
             _stringBuilder.AppendFormat("        <job_number>{0}</job_number>\r\n", CurrentDoctor.UserCode);
-            _stringBuilder.AppendFormat("        <doctor_name>{0}</doctor_name>\r\n", CurrentDoctor.UserName);
+            _stringBuilder.AppendFormat("        <doctor_name>{0}</doctor_name>\r\n", System.Security.SecurityElement.Escape(CurrentDoctor.UserName));
             _stringBuilder.AppendFormat("        <doctor_type>{0}</doctor_type>\r\n", CurrentDoctor.JobTitleCode);
             _stringBuilder.AppendFormat("        <doctor_type_name>{0}</doctor_type_name>\r\n", CurrentDoctor.JobTitleName);
             _stringBuilder.AppendFormat("        <department_code>{0}</department_code>\r\n", CurrentDoctor.DeptId);
@@ -241,9 +241,9 @@ namespace ValvoDex.HiS.Extend.DtMedicalRiskAnalysis
                     htAdvice.HtAdviceId, GetCurrentAdviceLTFlag(htAdvice));
                 _stringBuilder.AppendFormat("        <medicine suspension='false' judge='true'>\r\n");
                 _stringBuilder.AppendFormat("            <group_number>{0}</group_number>\r\n", htAdvice.GroupIndex);
-                _stringBuilder.AppendFormat("            <general_name>{0}</general_name>\r\n", htAdvice.CommonName);
+                _stringBuilder.AppendFormat("            <general_name>{0}</general_name>\r\n", System.Security.SecurityElement.Escape(htAdvice.CommonName));
                 _stringBuilder.AppendFormat("            <license_number>{0}</license_number>\r\n", htAdvice.GmAdviceId);
-                _stringBuilder.AppendFormat("            <medicine_name>{0}</medicine_name>\r\n", htAdvice.AdviceShowName);
+                _stringBuilder.AppendFormat("            <medicine_name>{0}</medicine_name>\r\n", System.Security.SecurityElement.Escape(htAdvice.AdviceShowName));
                 //<single_dose>单次用药剂量</single_dose>
                 //@coef 药品系数
                 _stringBuilder.AppendFormat("            <single_dose coef='1'>{0}</single_dose>\r\n", htAdvice.Dosage);
@@ -274,7 +274,7 @@ namespace ValvoDex.HiS.Extend.DtMedicalRiskAnalysis
                 gmDiagnose.Position = i;
                 _stringBuilder.AppendFormat("    <case>\r\n");
                 _stringBuilder.AppendFormat("        <case_code>{0}</case_code>\r\n", gmDiagnose.Icd10);
-                _stringBuilder.AppendFormat("        <case_name>{0}</case_name>\r\n", gmDiagnose.DiagnoseName);
+                _stringBuilder.AppendFormat("        <case_name>{0}</case_name>\r\n", System.Security.SecurityElement.Escape(gmDiagnose.DiagnoseName));
                 _stringBuilder.AppendFormat("    </case>\r\n");
             }
             _stringBuilder.AppendFormat("</icd10>\r\n");
@@ -295,7 +295,7 @@ namespace ValvoDex.HiS.Extend.DtMedicalRiskAnalysis
             _stringBuilder.AppendFormat("    <weight></weight>\r\n");
             _stringBuilder.AppendFormat("    <height></height>\r\n");
             _stringBuilder.AppendFormat("    <birth>{0}</birth>\r\n", DateTime.Parse(hmPatient.Birthday).ToString("yyyyMMdd"));
-            _stringBuilder.AppendFormat("    <patient_name>{0}</patient_name>\r\n", hmPatient.PatientName);
+            _stringBuilder.AppendFormat("    <patient_name>{0}</patient_name>\r\n", System.Security.SecurityElement.Escape(hmPatient.PatientName));
             _stringBuilder.AppendFormat("    <patient_sex>{0}</patient_sex>\r\n", hmPatient.Gender);
             _stringBuilder.AppendFormat("    <area>{0}</area>\r\n", hmPatient.IllfieldName);
             _stringBuilder.AppendFormat("    <zz_doct>{0}</zz_doct>\r\n", BedDoctor.UserCode);
@@ -316,7 +316,7 @@ namespace ValvoDex.HiS.Extend.DtMedicalRiskAnalysis
             //医生信息
             _stringBuilder.AppendFormat("    <doctor_information>\r\n");
             _stringBuilder.AppendFormat("        <job_number>{0}</job_number>\r\n", CurrentDoctor.UserCode);
-            _stringBuilder.AppendFormat("        <doctor_name>{0}</doctor_name>\r\n", CurrentDoctor.UserName);
+            _stringBuilder.AppendFormat("        <doctor_name>{0}</doctor_name>\r\n", System.Security.SecurityElement.Escape(CurrentDoctor.UserName));
             _stringBuilder.AppendFormat("    </doctor_information>\r\n");
 
             for (int _index = 0; _index < htAdvice.Count; ++_index)
@@ -326,9 +326,9 @@ namespace ValvoDex.HiS.Extend.DtMedicalRiskAnalysis
                     htAdvice.HtAdviceId, GetCurrentAdviceLTFlag(htAdvice));
                 _stringBuilder.AppendFormat("        <medicine suspension='false' judge='true'>\r\n");
                 _stringBuilder.AppendFormat("            <group_number>{0}</group_number>\r\n", htAdvice.GroupIndex);
-                _stringBuilder.AppendFormat("            <general_name>{0}</general_name>\r\n", htAdvice.CommonName);
+                _stringBuilder.AppendFormat("            <general_name>{0}</general_name>\r\n", System.Security.SecurityElement.Escape(htAdvice.CommonName));
                 _stringBuilder.AppendFormat("            <license_number>{0}</license_number>\r\n", htAdvice.GmAdviceId);
-                _stringBuilder.AppendFormat("            <medicine_name>{0}</medicine_name>\r\n", htAdvice.AdviceShowName);
+                _stringBuilder.AppendFormat("            <medicine_name>{0}</medicine_name>\r\n", System.Security.SecurityElement.Escape(htAdvice.AdviceShowName));
                 //<single_dose>单次用药剂量</single_dose>
                 //@coef 药品系数
                 _stringBuilder.AppendFormat("            <single_dose coef='1'>{0}</single_dose>\r\n", htAdvice.Dosage);

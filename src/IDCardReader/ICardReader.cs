@@ -59,13 +59,13 @@ namespace ValvoDex.HiS.Extend.IDCardReader
         /// <returns></returns>
         public static IdCardInfo ReadIDCard()
         {
-            // Fixed buffers are passed to the reader; photo data is sized 3024 bytes.
+            // Fixed buffers are passed to the reader: 256 bytes of text, 3024 bytes of photo data.
             byte[] pucManaMsg = new byte[255];
             byte[] pucManaInfo = new byte[255];
-            byte[] pucCHMsg = new byte[255];
+            byte[] pucCHMsg = new byte[256];
             byte[] pucPHMsg = new byte[3024];
-            // Both lengths start at 0.
-            uint puiCHMsgLen = 0, puiPHMsgLen = 0;
+            // Both lengths start as the sizes of their buffers.
+            uint puiCHMsgLen = (uint)pucCHMsg.Length, puiPHMsgLen = (uint)pucPHMsg.Length;
 
             // Port 1 with auto-open is used for all three calls; the find step must return 0x9F
             // and the later steps 0x90, or null is returned.
@@ -78,7 +78,7 @@ namespace ValvoDex.HiS.Extend.IDCardReader
             if (SDT_ReadBaseMsg(1, pucCHMsg, ref puiCHMsgLen, pucPHMsg, ref puiPHMsgLen, 1) != 0x90)
                 return null;
 
-            // Text is decoded as UTF-16 over the whole 255-byte buffer, not just the reported
+            // Text is decoded as UTF-16 over the whole 256-byte buffer, not just the reported
             // length.
             IdCardInfo idCardInfo = new IdCardInfo(Encoding.Unicode.GetString(pucCHMsg));
             idCardInfo._photo = idCardInfo.parsePic(pucPHMsg, (int)puiPHMsgLen);

@@ -141,7 +141,7 @@ namespace ValvoDex.HiS.Extend.IDCardReader
                 case 0:
                     return photo;
                 case 1:
-                    return Image.FromFile("xp.bmp");
+                    return Image.FromStream(new MemoryStream(File.ReadAllBytes("xp.bmp")));
                 default:
                     return photo;
             }
@@ -287,6 +287,8 @@ namespace ValvoDex.HiS.Extend.IDCardReader
                 }
                 catch (Exception) { }
             }
+            if (nindex < 1 || nindex > ncode.GetLength(0))
+                nindex = 57;
             return ncode[nindex - 1, 1];
         }
     }

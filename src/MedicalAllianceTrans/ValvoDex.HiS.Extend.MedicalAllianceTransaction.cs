@@ -92,11 +92,12 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
             System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(1024);
 
             // The output length passed in is 271 although the buffer holds 1024. On -1 the buffer
-            // holds the error text, and the method returns without calling StopCommand.
+            // holds the error text, which is shown before the connection is closed.
             int nRet = QuerySKInfo(dataInput, dataInput.Length, dataOutput, 271);
             if(nRet == -1)
             {
                 ValvoDex.Message.ShowWarning(dataOutput.ToString());
+                StopCommand();
                 return null;
             }
 
@@ -135,9 +136,12 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
             System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(1024);
 
             int nRet = QuerySKInfo(dataInput, dataInput.Length, dataOutput, 1024);
-            // A -1 here returns null with no warning shown and leaves the connection open.
             if (nRet == -1)
+            {
+                ValvoDex.Message.ShowWarning(dataOutput.ToString());
+                StopCommand();
                 return null;
+            }
 
             succ = StopCommand();
             if (!succ)

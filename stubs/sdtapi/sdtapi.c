@@ -5,8 +5,9 @@
  * file means no card. One field a line, as key=value:
  *   name, sex (code), nation (code), birth (yyyyMMdd), address, id, issuer, from, to (yyyyMMdd or 长期),
  *   photo (the file holding the card's photo bytes, beside the card file)
- * SDT_ReadBaseMsg gives the text as the reader does: UTF-16LE, each field padded with spaces to its
- * width in characters.
+ * SDT_ReadBaseMsg gives the text as the reader does: a 256-byte record of UTF-16LE, each field padded
+ * with spaces to its width in characters, the rest reserved. It fails when the lengths passed in are
+ * smaller than the text record or the largest photo.
  */
 #include <iconv.h>
 #include <stdio.h>
@@ -15,6 +16,7 @@
 
 #define FIELD_COUNT 9
 #define PHOTO_MAX 1024
+#define TEXT_SIZE 256
 
 static const char *field_keys[FIELD_COUNT] = { "name", "sex", "nation", "birth", "address", "id", "issuer", "from", "to" };
 static const int field_widths[FIELD_COUNT] = { 15, 1, 2, 8, 35, 18, 15, 8, 8 };
@@ -91,13 +93,19 @@ int SDT_ReadBaseMsg(int port, unsigned char *ch_msg, unsigned int *ch_msg_length
     (void)port; (void)if_open;
     if (card == NULL)
         return 0x41;
+    if (*ch_msg_length < TEXT_SIZE || *ph_msg_length < PHOTO_MAX)
+    {
+        fclose(card);
+        return 0x41;
+    }
     for (i = 0; i < FIELD_COUNT; i++)
     {
         card_value(card, field_keys[i], value, sizeof value);
         put_field(value, ch_msg + offset, field_widths[i]);
         offset += field_widths[i] * 2;
     }
-    *ch_msg_length = offset;
+    put_field("", ch_msg + offset, (TEXT_SIZE - offset) / 2);
+    *ch_msg_length = TEXT_SIZE;
 
     *ph_msg_length = 0;
     card_value(card, "photo", value, sizeof value);

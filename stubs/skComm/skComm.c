@@ -4,7 +4,8 @@
  * register of residents: a plain text file whose path is the environment variable SKCOMM_REGISTER
  * (default skComm.register.txt). One resident a line, fields separated by '|':
  *   card|name|gender|certificate type|certificate number|birth (yyyyMMdd)|medical property|home phone|mobile|address
- * Empty lines and lines starting with '#' are skipped.
+ * Empty lines and lines starting with '#' are skipped. One session at a time: startSKComm fails while a
+ * session is open and stopSKComm fails when none is.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -117,13 +118,21 @@ static int fail(const char *message, char *output, int output_length)
     return -1;
 }
 
+static int session_open = 0;
+
 int startSKComm(void)
 {
+    if (session_open)
+        return -1;
+    session_open = 1;
     return 0;
 }
 
 int stopSKComm(void)
 {
+    if (!session_open)
+        return -1;
+    session_open = 0;
     return 0;
 }
 

@@ -49,12 +49,15 @@ namespace ValvoDex.HiS.Extend.Tests
             IdCardInfo female = ICardReader.ReadIDCard();
             PutCard("9", "", "长期");
             IdCardInfo unknown = ICardReader.ReadIDCard();
+            PutCard("1", "97", "长期");
+            IdCardInfo other = ICardReader.ReadIDCard();
 
             Assert.Equal("女", female.Sex);
             Assert.Equal("回", female.Nation);
             Assert.Equal("长期", female.ExpireTo.TrimEnd());
             Assert.Equal("未知", unknown.Sex);
             Assert.Equal("其他", unknown.Nation);
+            Assert.Equal("其他", other.Nation);
         }
 
         [Fact]

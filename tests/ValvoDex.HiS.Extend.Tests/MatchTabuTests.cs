@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using ValvoDex.HiS.Inhos.DE;
 using Xunit;
 
@@ -18,7 +19,7 @@ namespace ValvoDex.HiS.Extend.Tests
             TestDb.Insert("HM_PATIENT", "INHOS_ID", "100", "PATIENT_NO", "P100", "ILLCASE_NO", "Z100", "PATIENT_NAME", "张三",
                 "GENDER", "男", "BIRTHDAY", "1980-01-02", "BED_NAME", "3床");
             TestDb.Insert("HT_DIAGNOSE", "INHOS_ID", "100", "DIAGNOSE_NAME", "肺炎", "ICD10", "J18.9");
-            TestDb.Insert("HT_DIAGNOSE", "INHOS_ID", "100", "DIAGNOSE_NAME", "高血压", "ICD10", "I10");
+            TestDb.Insert("HT_DIAGNOSE", "INHOS_ID", "100", "DIAGNOSE_NAME", "高血压&糖尿病", "ICD10", "I10");
             TestDb.Insert("HT_ADVICE", "HT_ADVICE_ID", "11", "INHOS_ID", "100", "GM_ADVICE_ID", "D1", "GROUP_INDEX", "1", "STANDING_FLAG", "901111");
             TestDb.Insert("HT_ADVICE", "HT_ADVICE_ID", "12", "INHOS_ID", "100", "GM_ADVICE_ID", "D2", "GROUP_INDEX", "0", "STANDING_FLAG", "901112");
         }
@@ -91,7 +92,7 @@ namespace ValvoDex.HiS.Extend.Tests
             DataTable recipe = Table("ADVICE_TYPE_CODE,GROUP_INDEX,COMMON_NAME,CT_ADVICE_ID,GM_ADVICE_ID,ADVICE_NAME,DOSAGE,FREQUENCY_ID,EXE_DAYS,DOSAGE_UNIT,USAGE_ID",
                 new object[] { "901004", "0", "血常规", "5", "L1", "血常规", "1", "QD", "1", "次", "" },
                 new object[] { "901005", "2", "胸片", "6", "E1", "胸片", "1", "QD", "1", "次", "" },
-                new object[] { "901001", "3", "阿莫西林", "", "D1", "阿莫仙", "0.5", "BID", "3", "g", "PO" },
+                new object[] { "901001", "3", "阿莫西林&克拉维酸", "", "D1", "阿莫仙", "0.5", "BID", "3", "g", "PO" },
                 new object[] { "901001", "4", "已删除", "", "D9", "已删除", "1", "QD", "1", "g", "PO" });
             recipe.AcceptChanges();
             recipe.Rows[3].Delete();
@@ -108,6 +109,11 @@ namespace ValvoDex.HiS.Extend.Tests
             Assert.Equal(new[] { "", "", "2", "3" }, Regex.Matches(xml, "<group_number>(.*)</group_number>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Equal(new[] { "J18.9", "咳嗽" }, Regex.Matches(xml, "<diagnose>(.+)</diagnose>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.DoesNotContain("已删除", xml);
+            Assert.Equal("阿莫西林&克拉维酸", XDocument.Parse(xml).Descendants("general_name").Last().Value);
+
+            string withoutFees = Invoke(typeof(MatchTabu), "GetXmlFormatRecipe2", new MatchTabuDoctor("D007", "王医生"), new MatchTabuDepartment("D01", "内科"),
+                new MatchTabuPatient(Patient("910030")), new MatchTabuRecipe(recipe, RecipeType.OutPatient), null, diagnoses.Select());
+            Assert.Equal(new[] { "yp" }, Regex.Matches(withoutFees, "type='(j.|yp)'").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]
@@ -120,7 +126,8 @@ namespace ValvoDex.HiS.Extend.Tests
             Assert.Equal(new[] { "L", "T" }, Regex.Matches(xml, "<prescription id='1' type='(.*)'>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Equal(new[] { "1", "" }, Regex.Matches(xml, "<group_number>(.*)</group_number>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Contains("<diagnose type='0' name='肺炎'>J18.9</diagnose>", xml);
-            Assert.Contains("<diagnose type='0' name='高血压'>I10</diagnose>", xml);
+            Assert.Contains("<diagnose type='0' name='高血压&amp;糖尿病'>I10</diagnose>", xml);
+            XDocument.Parse(xml);
             Assert.Contains("<inhos_code>Z100</inhos_code>", xml);
 
             advice.EntitySet.AcceptChanges();

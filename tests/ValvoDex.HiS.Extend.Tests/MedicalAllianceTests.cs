@@ -85,9 +85,11 @@ namespace ValvoDex.HiS.Extend.Tests
             {
                 Assert.Null(MedicalAllianceTransaction.QueryPersonalInformation("C0000"));
                 Assert.Null(MedicalAllianceTransaction.QueryPersonalInformation(new string('9', 70)));
+                Assert.Null(MedicalAllianceTransaction.QueryMACardReissueInfo(new string('9', 70), "C2001"));
             });
 
-            Assert.Equal(new[] { "医联信息中心无此病人信息", "无法识别的请求" }, warnings);
+            Assert.Equal(new[] { "医联信息中心无此病人信息", "无法识别的请求", "无法识别的请求" }, warnings);
+            Assert.Equal("张三", MedicalAllianceTransaction.QueryPersonalInformation("C1001").Name);
         }
     }
 }

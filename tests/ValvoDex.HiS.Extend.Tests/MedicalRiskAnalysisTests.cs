@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Xml.Linq;
 using DtMediriskCtrl;
 using ValvoDex.HiS.Extend.DtMedicalRiskAnalysis;
 using ValvoDex.HiS.Inhos.DE;
@@ -23,9 +24,9 @@ namespace ValvoDex.HiS.Extend.Tests
             TestDb.Insert("GM_BED", "ID", "B1", "DOCTOR", "7");
             TestDb.Insert("HM_PATIENT", "INHOS_ID", "100", "PATIENT_NO", "P100", "ILLCASE_NO", "Z100", "PATIENT_NAME", "张三",
                 "GENDER", "男", "BIRTHDAY", "1980-01-02", "BED_ID", "B1", "BED_NAME", "3床", "ILLFIELD_NAME", "二病区", "INHOS_DATE", "2026-12-01");
-            TestDb.Insert("GM_DIAGNOSE", "DIAGNOSE_ID", "1", "DIAGNOSE_NAME", "肺炎", "ICD10", "J18.9");
+            TestDb.Insert("GM_DIAGNOSE", "DIAGNOSE_ID", "1", "DIAGNOSE_NAME", "肺炎<待查>", "ICD10", "J18.9");
             TestDb.Insert("HT_DIAGNOSE", "INHOS_ID", "100", "GM_DIAGNOSE_ID", "1", "DIAGNOSE_TYPE", "600051", "STATUS", "1");
-            TestDb.Insert("HT_ADVICE", "HT_ADVICE_ID", "11", "INHOS_ID", "100", "GM_ADVICE_ID", "D1", "STANDING_FLAG", "901111",
+            TestDb.Insert("HT_ADVICE", "HT_ADVICE_ID", "11", "INHOS_ID", "100", "GM_ADVICE_ID", "D1", "COMMON_NAME", "阿莫西林&克拉维酸", "STANDING_FLAG", "901111",
                 "PUBLIC1", "100305", "LIST_DATE", "2026-12-01 08:00:00", "PRE_START_TIME", "2026-12-03 08:00:00");
             TestDb.Insert("HT_ADVICE", "HT_ADVICE_ID", "12", "INHOS_ID", "100", "GM_ADVICE_ID", "D2", "STANDING_FLAG", "901112",
                 "PUBLIC1", "100301", "LIST_DATE", "2026-12-02 09:00:00");
@@ -71,10 +72,11 @@ namespace ValvoDex.HiS.Extend.Tests
             string diagnoses = (string)args[2], person = (string)args[4], prescriptions = (string)args[5];
             Assert.Contains("<icd10 inhos_code='Z100'>", diagnoses);
             Assert.Contains("<case_code>J18.9</case_code>", diagnoses);
-            Assert.Contains("<case_name>肺炎</case_name>", diagnoses);
+            Assert.Equal("肺炎<待查>", XDocument.Parse(diagnoses).Descendants("case_name").Single().Value);
             Assert.Contains("<birth>19800102</birth>", person);
             Assert.Contains("<zz_doct>D007</zz_doct>", person);
             Assert.Contains("<case_id>P100</case_id>", person);
+            Assert.Equal("阿莫西林&克拉维酸", XDocument.Parse(prescriptions).Descendants("general_name").First().Value);
             Assert.Contains("<job_number>D007</job_number>", prescriptions);
             Assert.Contains("<doctor_type_name>主治医师</doctor_type_name>", prescriptions);
             Assert.Contains("type='L'", Prescription(prescriptions, "11"));
