@@ -219,9 +219,7 @@ namespace ValvoDex.HiS.Extend
             }
             sb.AppendFormat("    </prescriptions>\r\n");
             sb.AppendFormat("</safe>\r\n");
-            string result = sb.ToString();
-            sb = null;
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -301,7 +299,7 @@ namespace ValvoDex.HiS.Extend
             int result = DaTongMedicineTabuMatch(Convert.ToInt32(InhosTabuFunctionType.AnalyzeWithoutSave), 1, xmlConfig);
             // The raw return code is cast directly, so a code with no matching AdviceAnalyzeResult
             // member still produces an undefined enum value.
-            return (AdviceAnalyzeResult)Convert.ToInt32(result);
+            return (AdviceAnalyzeResult)result;
         }
 
         /// <summary>
@@ -318,7 +316,7 @@ namespace ValvoDex.HiS.Extend
             // The analysis is then saved with the same XML; only the analysis's return code is
             // reported.
             DaTongMedicineTabuMatch(Convert.ToInt32(InhosTabuFunctionType.SaveXML), 1, xmlConfig);
-            return (AdviceAnalyzeResult)Convert.ToInt32(result);
+            return (AdviceAnalyzeResult)result;
         }
 
         /// <summary>

@@ -205,8 +205,7 @@ namespace ValvoDex.HiS.Extend
             {
                 return RecipeAnalyzeResult.NoProblem;
             }
-            // Convert.ToInt32 on an int does nothing here; the cast alone decides the enum value.
-            return (RecipeAnalyzeResult)Convert.ToInt32(result);
+            return (RecipeAnalyzeResult)result;
         }
 
         /// <summary>
@@ -229,7 +228,7 @@ namespace ValvoDex.HiS.Extend
             {
                 return RecipeAnalyzeResult.NoProblem;
             }
-            return (RecipeAnalyzeResult)Convert.ToInt32(result);
+            return (RecipeAnalyzeResult)result;
         }
 
         public static void ShowMedicineKeyPointHint(string pharmId, string pharmName)
@@ -411,9 +410,7 @@ namespace ValvoDex.HiS.Extend
             }
             sb.AppendFormat("    </prescriptions>\r\n");
             sb.AppendFormat("</safe>\r\n");
-            string xml = sb.ToString();
-            sb = null;
-            return xml;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -547,9 +544,7 @@ namespace ValvoDex.HiS.Extend
             }
             sb.AppendFormat("    </prescriptions>\r\n");
             sb.AppendFormat("</safe>\r\n");
-            string xml = sb.ToString();
-            sb = null;
-            return xml;
+            return sb.ToString();
         }
 
         #endregion private functions

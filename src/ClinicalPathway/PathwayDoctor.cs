@@ -336,7 +336,7 @@ namespace ValvoDex.HiS.Extend.ClinicalPathway
                                     htAdvice.AnaesthesiaName = r["PUBLIC3"].ToString();
 
                                     htAdvice.Public3 = htAdvice.StandingFlag2 = ((int)MainOperation.Main).ToString();
-                                    htAdvice.MainOperation = ((MainOperation)((int)MainOperation.Main)).ToCnString();
+                                    htAdvice.MainOperation = MainOperation.Main.ToCnString();
                                 }
                                 // Each successful lookup continues to the next row; falling
                                 // through means no catalogue match was found.
