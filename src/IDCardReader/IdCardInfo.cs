@@ -35,11 +35,11 @@ namespace ValvoDex.HiS.Extend.IDCardReader
         /// <summary>
         /// 身份资料解码
         /// </summary>
-        /// <param name="lengstr"></param>
-        internal IdCardInfo(string lengstr)
+        /// <param name="idCardText"></param>
+        internal IdCardInfo(string idCardText)
         {
-            _name = lengstr.Substring(0, 15).Trim();
-            string sextemp = lengstr.Substring(15, 1).Trim();
+            _name = idCardText.Substring(0, 15).Trim();
+            string sextemp = idCardText.Substring(15, 1).Trim();
             if ("1".Equals(sextemp))
             {
                 _sex = "男";
@@ -52,21 +52,21 @@ namespace ValvoDex.HiS.Extend.IDCardReader
             {
                 _sex = "未知";
             }
-            _nation = NationCode.getDesc(lengstr.Substring(16, 2).Trim());
+            _nation = NationCode.getDesc(idCardText.Substring(16, 2).Trim());
 
-            _birth = TimeTrans(lengstr.Substring(18, 8).Trim());
-            _address = lengstr.Substring(26, 35).Trim();
-            _id = lengstr.Substring(61, 18).Trim();
-            _issue = lengstr.Substring(79, 15).Trim();
-            _expireFrom = TimeTrans(lengstr.Substring(94, 8).Trim());
-            sextemp = lengstr.Substring(102, 8);
+            _birth = TimeTrans(idCardText.Substring(18, 8).Trim());
+            _address = idCardText.Substring(26, 35).Trim();
+            _id = idCardText.Substring(61, 18).Trim();
+            _issue = idCardText.Substring(79, 15).Trim();
+            _expireFrom = TimeTrans(idCardText.Substring(94, 8).Trim());
+            string expireToTemp = idCardText.Substring(102, 8);
             try
             {
-                _expireTo = TimeTrans(sextemp.Trim());
+                _expireTo = TimeTrans(expireToTemp.Trim());
             }
             catch
             {
-                _expireTo = sextemp;
+                _expireTo = expireToTemp;
             }
 
         }
@@ -93,7 +93,6 @@ namespace ValvoDex.HiS.Extend.IDCardReader
         /// <returns></returns>
         public Image parsePic(byte[] wltbuf, int size)
         {
-            Image photo = null;
             //检查文件是否存在，如果存在则删除
             FileInfo info = new FileInfo("xp.txt");
             if (info.Exists)
@@ -127,23 +126,23 @@ namespace ValvoDex.HiS.Extend.IDCardReader
             switch (GetBmp("xp.wlt", 1))
             {
                 case -6:
-                    return photo;
+                    return null;
                 case -5:
-                    return photo;
+                    return null;
                 case -4:
-                    return photo;
+                    return null;
                 case -3:
-                    return photo;
+                    return null;
                 case -2:
-                    return photo;
+                    return null;
                 case -1:
-                    return photo;
+                    return null;
                 case 0:
-                    return photo;
+                    return null;
                 case 1:
                     return Image.FromStream(new MemoryStream(File.ReadAllBytes("xp.bmp")));
                 default:
-                    return photo;
+                    return null;
             }
         }
     }
