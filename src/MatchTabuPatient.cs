@@ -13,7 +13,7 @@ namespace ValvoDex.HiS.Extend
         private string _name;
         private string _gender;
         private string _birthday;
-        private string _klx;
+        private string _cardType;
         #endregion
 
         /// <summary>
@@ -41,19 +41,19 @@ namespace ValvoDex.HiS.Extend
             switch (dtPatient.Rows[0]["PATIENT_CARD_TYPE"].ToString())
             {
                 case "910030":
-                    this._klx = "0";//医保卡
+                    this._cardType = "0";//医保卡
                     break;
                 case "910031":
-                    this._klx = "1";//农合卡
+                    this._cardType = "1";//农合卡
                     break;
                 case "910032":
-                    this._klx = "9";//无社保卡
+                    this._cardType = "9";//无社保卡
                     break;
                 case "910033":
-                    this._klx = "2";//社保卡
+                    this._cardType = "2";//社保卡
                     break;
                 default:
-                    this._klx = "9";//无社保卡
+                    this._cardType = "9";//无社保卡
                     break;
             }
         }
@@ -95,7 +95,7 @@ namespace ValvoDex.HiS.Extend
         /// </summary>
         public string PatientCardType
         {
-            get { return _klx; }
+            get { return _cardType; }
         }
     }
 }

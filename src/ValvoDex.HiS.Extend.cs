@@ -264,10 +264,10 @@ namespace ValvoDex.HiS.Extend
         {
             // Lists every service on the machine and matches on ServiceName, not on the display
             // name.
-            System.ServiceProcess.ServiceController[] os = System.ServiceProcess.ServiceController.GetServices(Environment.MachineName);
-            foreach (System.ServiceProcess.ServiceController o in os)
+            System.ServiceProcess.ServiceController[] services = System.ServiceProcess.ServiceController.GetServices(Environment.MachineName);
+            foreach (System.ServiceProcess.ServiceController service in services)
             {
-                if (o.ServiceName == DaTongServiceName)
+                if (service.ServiceName == DaTongServiceName)
                     return true;
             }
 
@@ -291,8 +291,7 @@ namespace ValvoDex.HiS.Extend
         /// </summary>
         private static string GetXmlFormatPatient(MatchTabuPatient patient)
         {
-            // A bare XML fragment with no root element. Values go in without escaping, so a name
-            // containing '<' or '&' produces malformed XML.
+            // A bare XML fragment with no root element.
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendFormat("<patient_name>{0}</patient_name>", System.Security.SecurityElement.Escape(patient.Name));
             sb.AppendFormat("<patient_klx>{0}</patient_klx>", patient.PatientCardType);

@@ -35,7 +35,7 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
             this.causeForFailure = (CauseForFailureType)int.Parse(reissueString.Substring(4, 2));
         }
 
-        #region Peoperties
+        #region Properties
         /// <summary>
         /// 交易结果，<see cref="TransactionResultType"/>
         /// </summary>

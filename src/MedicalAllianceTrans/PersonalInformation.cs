@@ -89,7 +89,7 @@ namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
             this.contactAddress = Encoding.Default.GetString(bytePersonInfo, 143, 128).Trim();
         }
 
-        #region Propeties
+        #region Properties
         /// <summary>
         /// 交易结果码，<see cref="TransactionResultType"/>
         /// </summary>

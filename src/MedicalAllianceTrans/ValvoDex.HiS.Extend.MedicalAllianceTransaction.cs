@@ -1,5 +1,4 @@
 using System;
-using ValvoDex.HiS.Extend.MedicalAllianceTrans;
 
 namespace ValvoDex.HiS.Extend.MedicalAllianceTrans
 {
